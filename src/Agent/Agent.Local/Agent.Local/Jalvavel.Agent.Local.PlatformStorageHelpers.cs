@@ -80,7 +80,6 @@ internal static class PlatformDirectoryAccess
 
     private static void WindowsFileAccess(string licenseLocalPath)
     {
-        FileInfo filePath = new FileInfo(licenseLocalPath);
         FileSecurity fileSecurityUsersAccess = new FileSecurity();
         fileSecurityUsersAccess.AddAccessRule(
             new FileSystemAccessRule(
@@ -88,6 +87,6 @@ internal static class PlatformDirectoryAccess
                 FileSystemRights.Read | FileSystemRights.Write,
                 AccessControlType.Allow));
 
-        filePath.SetAccessControl(fileSecurityUsersAccess);
+        new FileInfo(licenseLocalPath).SetAccessControl(fileSecurityUsersAccess);
     }
 }
