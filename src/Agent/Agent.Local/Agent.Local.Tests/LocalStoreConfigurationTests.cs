@@ -7,7 +7,9 @@ namespace Jalvavel.Agent.Local.Tests
 {
     public class LocalStoreConfigurationTests : IDisposable
     {
-        private const UnixFileMode ReadWriteForAll = (UnixFileMode)0x1B6; // 0666
+        private const UnixFileMode ReadWriteForAll = UnixFileMode.UserRead | UnixFileMode.UserWrite
+            | UnixFileMode.GroupRead | UnixFileMode.GroupWrite | UnixFileMode.OtherRead | UnixFileMode.OtherWrite;
+        private const UnixFileMode AllForAll = ReadWriteForAll | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute;
         private readonly AgentConfiguration agent = new AgentConfiguration();
         private readonly string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 
@@ -73,7 +75,7 @@ namespace Jalvavel.Agent.Local.Tests
             Assert.True(Directory.Exists(root));
             if (OperatingSystem.IsLinux())
             {
-                Assert.Equal((UnixFileMode)0x1FF, new DirectoryInfo(root).UnixFileMode); // 0777
+                Assert.Equal(AllForAll, new DirectoryInfo(root).UnixFileMode);
             }
 
             Assert.Throws<ArgumentNullException>(() => LocalStoreInitialization.EnsureExistsAndConfigureAccessFor(null));
